@@ -17,7 +17,6 @@ using Kingdee.BOS.Resource;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.FullTextSearch.Core;
-using Kingdee.BOS.FullTextSearch.Common.Model;
 using Kingdee.BOS.FullTextSearch.Model;
 using Kingdee.BOS.FullTextSearch.Common.Utils;
 using Newtonsoft.Json.Linq;
