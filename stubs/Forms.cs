@@ -205,7 +205,11 @@ namespace Kingdee.BOS.Core.DynamicForm
         public void Refresh()
         {
             Host.Record("Refresh " + PageId);
-            if (!IsList) return;
+            if (IsList) LoadRows();
+        }
+
+        private void LoadRows()
+        {
             Rows.Clear();
             SelectedRowsInfo.Clear();
             var info = Metadata.BusinessInfo;
@@ -263,7 +267,7 @@ namespace Kingdee.BOS.Core.DynamicForm
                 plugIn.View = this;
                 _plugIns.Add(plugIn);
             }
-            if (IsList) Refresh();
+            if (IsList) LoadRows();
             Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = OpenParameter }));
             Fire(p => p.BeforeBindData(EventArgs.Empty));
             Fire(p => p.AfterBindData(EventArgs.Empty));
