@@ -284,7 +284,13 @@ namespace Kingdee.BOS.Core.DynamicForm
 
         /// <summary>Types a value into a field.</summary>
         public void SetValue(string key, object value, int row = 0) => Model.SetValue(key, value, row);
-        public void ClickButton(string key) => Fire(p => p.ButtonClick(new ButtonClickEventArgs { Key = key }));
+        /// <summary>Clicks a button; false when a plug-in cancelled the click.</summary>
+        public bool ClickButton(string key)
+        {
+            var e = new ButtonClickEventArgs { Key = key };
+            Fire(p => p.ButtonClick(e));
+            return !e.Cancel;
+        }
         public void ClickEntryBarItem(string entityKey, string key) => Fire(p => p.EntryBarItemClick(new BarItemClickEventArgs { ParentKey = entityKey, BarItemKey = key }));
         public void DoubleClickEntryCell(string entityKey, string colKey, int row) => Fire(p => p.EntityRowDoubleClick(new EntityRowClickEventArgs { Key = entityKey, ColKey = colKey, Row = row }));
         public void ClickTreeNode(string nodeId) => Fire(p => p.TreeNodeClick(new TreeNodeArgs { NodeId = nodeId }));
