@@ -20,7 +20,6 @@ namespace Kingdee.BOS
     public class Context
     {
         public long UserId { get; set; }
-        public string UserName { get; set; }
         public ClientType ClientType { get; set; } = ClientType.HTML;
         /// <summary>The stand-in host this context belongs to.</summary>
         public HostPlatform Host { get; set; }
@@ -98,12 +97,8 @@ namespace Kingdee.BOS
             foreach (var meta in Forms.Values)
                 Insert("T_META_OBJECTTYPE", new Dictionary<string, object> { ["FID"] = meta.Id, ["FName"] = meta.BusinessInfo.GetForm().Name });
             SampleData.Load(this);
-            Context.UserName = ObjectUtils(DBUtils.Query(Context, "SELECT FName FROM T_SEC_USER WHERE FID=@id",
-                new SqlParam("@id", KDDbType.Int64, userId)).Select(r => r["FName"]).FirstOrDefault());
             MainPage = new FormView(this, new FormMetadata(), null, null);
         }
-
-        private static string ObjectUtils(object o) => o == null ? null : System.Convert.ToString(o);
 
         public SqliteConnection Db { get; }
         public Dictionary<string, FormMetadata> Forms { get; }
@@ -285,7 +280,7 @@ namespace Kingdee.BOS.ServiceHelper
             var form = info.GetForm();
             var head = info.Entrys[0];
             var meta = FormMetaDataCache.GetCachedFormMetaData(ctx, form.Id);
-            var id = ObjectUtilsString(obj["Id"]);
+            var id = KeyOf(obj["Id"]);
             foreach (var field in head.Fields.Where(f => meta.Unique.Contains(f.Key, StringComparer.OrdinalIgnoreCase)))
             {
                 var value = ColumnValue(field, obj);
@@ -303,7 +298,7 @@ namespace Kingdee.BOS.ServiceHelper
                 var seq = 0;
                 foreach (var row in (DynamicObjectCollection)obj[entry.PropertyName])
                 {
-                    if (ObjectUtilsString(row["Id"]) == null) row["Id"] = ctx.Host.NewId();
+                    if (KeyOf(row["Id"]) == null) row["Id"] = ctx.Host.NewId();
                     row["Seq"] = ++seq;
                     WriteRow(ctx, entry, "FEntryID", row, id);
                 }
@@ -323,7 +318,7 @@ namespace Kingdee.BOS.ServiceHelper
             ? obj[field.PropertyName + "_Id"] ?? (obj[field.PropertyName] as DynamicObject)?["Id"]
             : FieldValue.ToDb(FieldValue.Convert(field, obj[field.PropertyName]));
 
-        private static string ObjectUtilsString(object o) => o == null || Convert.ToString(o).Length == 0 ? null : Convert.ToString(o);
+        private static string KeyOf(object o) => o == null || Convert.ToString(o).Length == 0 ? null : Convert.ToString(o);
     }
 
     public static class UserOftenFuncServiceHelper
