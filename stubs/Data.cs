@@ -256,9 +256,7 @@ namespace Kingdee.BOS.ServiceHelper
                 if (field is BaseDataField)
                 {
                     obj[field.PropertyName + "_Id"] = value;
-                    var refMeta = FormMetaDataCache.GetCachedFormMetaData(ctx, field.LookUpObjectId);
-                    obj[field.PropertyName] = value == null || refMeta == null ? null
-                        : Load(ctx, new[] { value }, refMeta.BusinessInfo.GetDynamicObjectType()).FirstOrDefault();
+                    obj[field.PropertyName] = LoadReference(ctx, field, value);
                 }
                 else obj[field.PropertyName] = FieldValue.Convert(field, value);
             }
@@ -269,6 +267,13 @@ namespace Kingdee.BOS.ServiceHelper
                     rows.Add(ToObject(ctx, prop.ItemType, r, "FEntryID"));
             }
             return obj;
+        }
+
+        /// <summary>The object a base-data field refers to by its id, or null.</summary>
+        internal static DynamicObject LoadReference(Context ctx, Field field, object id)
+        {
+            var refMeta = FormMetaDataCache.GetCachedFormMetaData(ctx, field.LookUpObjectId);
+            return id == null || refMeta == null ? null : Load(ctx, new[] { id }, refMeta.BusinessInfo.GetDynamicObjectType()).FirstOrDefault();
         }
 
         public static IOperationResult Save(Context ctx, DynamicObject obj) => Save(ctx, obj.DynamicObjectType.BusinessInfo, obj);

@@ -372,8 +372,7 @@ namespace Kingdee.BOS.Core.DynamicForm
             {
                 var id = value is DynamicObject o ? o["Id"] : value;
                 target[field.PropertyName + "_Id"] = id;
-                var refMeta = FormMetaDataCache.GetCachedFormMetaData(_view.Context, field.LookUpObjectId);
-                value = id == null ? null : BusinessDataServiceHelper.Load(_view.Context, new[] { id }, refMeta.BusinessInfo.GetDynamicObjectType()).FirstOrDefault();
+                value = BusinessDataServiceHelper.LoadReference(_view.Context, field, id);
                 if (Equals((old as DynamicObject)?["Id"], id)) return;
             }
             else

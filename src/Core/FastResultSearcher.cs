@@ -70,12 +70,14 @@ namespace Kingdee.BOS.FullTextSearch.Core
         }
 
         /// <summary>The ids of the object's records that meet a condition over its table, aliased t.</summary>
-        internal static List<string> FindRecords(Context ctx, string formId, string where, params SqlParam[] parameters)
+        internal static List<string> FindRecords(Context ctx, string formId, string where, params SqlParam[] parameters) =>
+            QueryForm(ctx, formId, "", where, parameters).Select(r => ObjectUtils.GetString(r["FID"])).ToList();
+
+        /// <summary>The rows of a form's table, aliased t, that meet a condition: the primary key as FID, then the columns asked for.</summary>
+        internal static List<Dictionary<string, object>> QueryForm(Context ctx, string formId, string columns, string where, params SqlParam[] parameters)
         {
             var info = FormMetaDataCache.GetCachedFormMetaData(ctx, formId).BusinessInfo;
-            var pk = info.GetForm().PkFieldName;
-            return DBUtils.Query(ctx, $"SELECT t.{pk} AS FID FROM {info.Entrys[0].TableName} t WHERE {where}", parameters)
-                .Select(r => ObjectUtils.GetString(r["FID"])).ToList();
+            return DBUtils.Query(ctx, $"SELECT t.{info.GetForm().PkFieldName} AS FID{columns} FROM {info.Entrys[0].TableName} t WHERE {where}", parameters);
         }
 
         /// <summary>Menus whose number or name contains the text, as the system menu page reads them.</summary>
@@ -100,11 +102,7 @@ namespace Kingdee.BOS.FullTextSearch.Core
             return topics;
         }
 
-        private static List<Dictionary<string, object>> Query(Context ctx, string formId, string where, string text)
-        {
-            var info = FormMetaDataCache.GetCachedFormMetaData(ctx, formId).BusinessInfo;
-            return DBUtils.Query(ctx, $"SELECT {info.GetForm().PkFieldName} AS FID, * FROM {info.Entrys[0].TableName} WHERE {where}",
-                new SqlParam("@text", KDDbType.String, "%" + text + "%"));
-        }
+        private static List<Dictionary<string, object>> Query(Context ctx, string formId, string where, string text) =>
+            QueryForm(ctx, formId, ", t.*", where, new SqlParam("@text", KDDbType.String, "%" + text + "%"));
     }
 }

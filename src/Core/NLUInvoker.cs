@@ -58,8 +58,7 @@ namespace Kingdee.BOS.FullTextSearch.Core
 
             if (info.GetField(CreatorKey) is BaseDataField creator)
             {
-                var users = FormMetaDataCache.GetCachedFormMetaData(ctx, creator.LookUpObjectId).BusinessInfo;
-                var user = DBUtils.Query(ctx, $"SELECT {users.GetForm().PkFieldName} AS FID, FName FROM {users.Entrys[0].TableName}")
+                var user = FastResultSearcher.QueryForm(ctx, creator.LookUpObjectId, ", t.FName", "1=1")
                     .Where(u => !ObjectUtils.IsNullOrEmpty(u["FName"]) && text.Contains(ObjectUtils.GetString(u["FName"])))
                     .OrderByDescending(u => ObjectUtils.GetString(u["FName"]).Length).FirstOrDefault();
                 if (user != null) route.Conditions.Add(new NLUCondition { FieldKey = CreatorKey, Operator = "=", Value = ObjectUtils.GetString(user["FID"]) });
