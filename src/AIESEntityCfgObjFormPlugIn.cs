@@ -112,7 +112,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     var field = metadata.BusinessInfo.GetField(ObjectUtils.GetString(dyc["FieldKey"]));
                     // Fields on entry or sub-entry entities cannot be synced, summarised or used
                     // as subtitles, so those switches are locked per row.
-                    if (field.Entity is EntryEntity || field.Entity is SubEntryEntity)
+                    if (field?.Entity is EntryEntity || field?.Entity is SubEntryEntity)
                     {
 
                         View.GetFieldEditor(FISSYN, index).Enabled = false;

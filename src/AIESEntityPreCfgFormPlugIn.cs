@@ -91,7 +91,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     Field field = fm.BusinessInfo.GetField(ObjectUtils.GetString(entryItem["FieldKey"]));
 
                     // Only header-level fields may be synced, summarised or used as the subtitle.
-                    if (field.Entity is EntryEntity || field.Entity is SubEntryEntity)
+                    if (field?.Entity is EntryEntity || field?.Entity is SubEntryEntity)
                     {
                         (this.View.GetFieldEditor(FISSYN, index) as Control).Enabled = false;
                         (this.View.GetFieldEditor(FISSUMMARY, index) as Control).Enabled = false;

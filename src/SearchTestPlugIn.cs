@@ -37,9 +37,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             if (StringUtils.EqualsIgnoreCase(e.Key, "FButton"))
             {
                 EntityMetaManager entityMetaManager = new EntityMetaManager();
-                // GetValue is called on ToString directly, so an empty bill form id field throws
-                // before the lookup.
-                EntityMeta entityMeta = entityMetaManager.GetBillFormMeta(base.Context, this.Model.GetValue("FText").ToString());
+                // An empty bill form id field reads as an empty id, which names no form.
+                EntityMeta entityMeta = entityMetaManager.GetBillFormMeta(base.Context, Convert.ToString(this.Model.GetValue("FText")));
                 if (entityMeta != null)
                 {
                     string str = SerializationUtils.ConvertToJsonString(entityMeta);
@@ -75,8 +74,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             }
             if (StringUtils.EqualsIgnoreCase(e.Key, "FButton21"))
             {
-                // This field is not checked for empty, so a null value throws here.
-                string m = this.Model.GetValue("FText11").ToString();
+                // An empty field reads as an empty text, which names no search type.
+                string m = Convert.ToString(this.Model.GetValue("FText11"));
                 SearchTypeManager searchTypeManager = new SearchTypeManager();
                 NLUInvoker entityMetaManager = new NLUInvoker();
                 NLURoute response = entityMetaManager.IntentClassify("all", searchTypeManager.GetSearchType(this.View), m);
@@ -91,8 +90,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             {
                 JSONObject jsonParam = new JSONObject();
                 jsonParam["type"] = "All";
-                // No empty check here, unlike FButton2; a null field value throws on ToString.
-                jsonParam["text"] = ((object)this.Model.GetValue("FText1")).ToString();
+                // No empty check here, unlike FButton2; an empty field opens the list with an empty text.
+                jsonParam["text"] = Convert.ToString(this.Model.GetValue("FText1"));
                 DynamicFormShowParameter listShowParameter = new DynamicFormShowParameter();
                 listShowParameter.FormId = "BOS_AISearchResultList";
                 listShowParameter.OpenStyle.TagetKey = "FMAINTAB";

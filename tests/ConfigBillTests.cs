@@ -154,6 +154,8 @@ namespace Kingdee.BOS.FullTextSearch.Tests
             var reopened = _host.Open("BOS_ESEntityCfg", entry.Model.GetPKValue());
             Assert.False(reopened.GetFieldEditor("FIsSubTitle", 0).Enabled);
             Assert.True(reopened.GetControl("FEntity").Enabled);
+            DBUtils.Execute(_host.Context, "UPDATE T_ES_ENTITYCFGENTRY SET FFieldKey='FGone'");
+            Assert.True(_host.Open("BOS_ESEntityCfg", entry.Model.GetPKValue()).GetFieldEditor("FIsSubTitle", 0).Enabled);
         }
 
         [Fact]
@@ -217,6 +219,8 @@ namespace Kingdee.BOS.FullTextSearch.Tests
             var reopened = _host.Open("BOS_ESEntityPreCfg", preset.Model.GetPKValue());
             Assert.False(reopened.GetControl("FObjectTypeId").Enabled);
             Assert.Equal(new[] { "FName", "FNumber" }, Rows(reopened).Select(r => r["FieldKey"]));
+            DBUtils.Execute(_host.Context, "UPDATE T_ES_ENTITYPRECFGENTRY SET FFieldKey='FGone'");
+            Assert.Equal(2, Rows(_host.Open("BOS_ESEntityPreCfg", preset.Model.GetPKValue())).Count);
         }
     }
 }

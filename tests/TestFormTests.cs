@@ -25,6 +25,7 @@ namespace Kingdee.BOS.FullTextSearch.Tests
         [Fact]
         public void MetadataButtonWritesTheFormsFields()
         {
+            Assert.Null(Click("FButton", "FText", null, "FRemarks"));
             var json = Click("FButton", "FText", "BD_Expense", "FRemarks");
             Assert.Contains("\n    \"FormId\": \"BD_Expense\"", json);
             Assert.Equal(new[] { "FNumber", "FName" }, JObject.Parse(json)["Fields"].Select(f => (string)f["Key"]));
@@ -46,6 +47,7 @@ namespace Kingdee.BOS.FullTextSearch.Tests
             var json = JObject.Parse(Click("FButton21", "FText11", "李四创建的费用报销单", "FRemarks2"));
             Assert.Equal("ER_ExpenseReimbursement", (string)json["SearchType"]);
             Assert.Equal("100002", (string)json["Conditions"].Single()["Value"]);
+            Assert.Null((string)JObject.Parse(Click("FButton21", "FText11", null, "FRemarks2"))["SearchType"]);
         }
 
         [Fact]
@@ -57,6 +59,9 @@ namespace Kingdee.BOS.FullTextSearch.Tests
             var list = _form.Children.Single();
             list.LoadTree();
             Assert.Equal(new[] { "菜单(1)", "费用报销单(0)", "帮助(2)" }, list.GetControl<TreeView>("FTREEVIEW").Nodes.Select(n => n.text));
+            _form.SetValue("FText1", null);
+            _form.ClickButton("FButton1");
+            Assert.Equal("", JObject.Parse((string)_form.ShownForms[1].CustomParams["args"])["text"]);
         }
 
         [Fact]
