@@ -54,8 +54,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 
                 SearchTypeManager searchTypeManager = new SearchTypeManager();
                 List<SearchResponse> responses = new List<SearchResponse>();
-                AIRecommender entityMetaManager = new AIRecommender();
-                responses.Add(entityMetaManager.Search("All", this.Model.GetValue("FText1").ToString(), searchTypeManager.GetSearchType(this.View), this.View));
+                AIRecommender recommender = new AIRecommender();
+                responses.Add(recommender.Search("All", this.Model.GetValue("FText1").ToString(), searchTypeManager.GetSearchType(this.View), this.View));
                 // This check is always true, since the list was just created; a null search result
                 // is still added as an element and serialized as its own JSON.
                 if (responses != null)
@@ -75,10 +75,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             if (StringUtils.EqualsIgnoreCase(e.Key, "FButton21"))
             {
                 // An empty field reads as an empty text, which names no search type.
-                string m = Convert.ToString(this.Model.GetValue("FText11"));
+                string text = Convert.ToString(this.Model.GetValue("FText11"));
                 SearchTypeManager searchTypeManager = new SearchTypeManager();
-                NLUInvoker entityMetaManager = new NLUInvoker();
-                NLURoute response = entityMetaManager.IntentClassify("all", searchTypeManager.GetSearchType(this.View), m);
+                NLUInvoker nluInvoker = new NLUInvoker();
+                NLURoute response = nluInvoker.IntentClassify("all", searchTypeManager.GetSearchType(this.View), text);
 
                 if (response != null)
                 {
@@ -107,16 +107,16 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 {
                     return;
                 }
-                string value = ((object)this.Model.GetValue("FFastSearchText")).ToString();
+                string value = this.Model.GetValue("FFastSearchText").ToString();
 
                 SearchTypeManager searchTypeManager = new SearchTypeManager();
-                FastResultSearcher entityMetaManager = new FastResultSearcher();
-                var response = entityMetaManager.Search("All", value, searchTypeManager.GetSearchType(this.View), base.View);
+                FastResultSearcher fastResultSearcher = new FastResultSearcher();
+                var response = fastResultSearcher.Search("All", value, searchTypeManager.GetSearchType(this.View), base.View);
 
                 // The fast search result is stored as compact JSON, without FormatJson
                 // indentation.
-                string aa = JsonConvert.SerializeObject(response);
-                this.Model.SetValue("FRemarks3", aa);
+                string json = JsonConvert.SerializeObject(response);
+                this.Model.SetValue("FRemarks3", json);
             }
 
 
