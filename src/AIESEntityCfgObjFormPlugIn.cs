@@ -106,10 +106,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 int index = 0;
                 // index tracks the row position because editors are addressed by row index, which
                 // must match the entry collection's order.
-                foreach (var dyc in entryDyc)
+                foreach (var entryRow in entryDyc)
                 {
                     var metadata = new EntityMetaManager().GetCachedFormMetaData(this.Context, formid);
-                    var field = metadata.BusinessInfo.GetField(ObjectUtils.GetString(dyc["FieldKey"]));
+                    var field = metadata.BusinessInfo.GetField(ObjectUtils.GetString(entryRow["FieldKey"]));
                     // Fields on entry or sub-entry entities cannot be synced, summarised or used
                     // as subtitles, so those switches are locked per row.
                     if (field?.Entity is EntryEntity || field?.Entity is SubEntryEntity)
@@ -250,42 +250,41 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 return;
             }
             string objectTypeId = ObjectUtils.GetString(((DynamicObject)View.Model.GetValue(FOBJECTTYPEID))["Id"]);
-            var dy = new DynamicFormShowParameter
+            var showParameter = new DynamicFormShowParameter
             {
                 PageId = Guid.NewGuid().ToString(),
                 FormId = "BOS_ESSelectFieldForm"
             };
-            dy.CustomParams.Add("FORMID", objectTypeId);
-            dy.OpenStyle.ShowType = ShowType.Modal;
-            dy.Caption = ResManager.LoadKDString("选择字段列表", "00221622030031973", SubSystemType.FULLTEXTSEARCH);
-            dy.HiddenCloseButton = true;
-            View.ShowForm(dy, result =>
+            showParameter.CustomParams.Add("FORMID", objectTypeId);
+            showParameter.OpenStyle.ShowType = ShowType.Modal;
+            showParameter.Caption = ResManager.LoadKDString("选择字段列表", "00221622030031973", SubSystemType.FULLTEXTSEARCH);
+            showParameter.HiddenCloseButton = true;
+            View.ShowForm(showParameter, result =>
             {
                 if (result.ReturnData != null)
                 {
                     // Blank rows are cleared first so that row positions taken from the entry
                     // count line up with the rows created next.
                     Model.ClearNoDataRow();
-                    var readData = result.ReturnData;
-                    var ncData = readData as JSON.JSONObject;
-                    var pklist = ncData["FieldKeys"] as List<string>;
-                    foreach (var fileKey in pklist)
+                    var returnData = result.ReturnData as JSON.JSONObject;
+                    var fieldKeys = returnData["FieldKeys"] as List<string>;
+                    foreach (var fieldKey in fieldKeys)
                     {
                         var metadata = new EntityMetaManager().GetCachedFormMetaData(this.Context, objectTypeId);
-                        var field = metadata.BusinessInfo.GetField(fileKey);
+                        var field = metadata.BusinessInfo.GetField(fieldKey);
                         var entryDyc = Model.GetEntityDataObject(Model.BusinessInfo.GetEntity(ENTITYNAME));
                         // The current count is the index the next created row will take, e.g. with
                         // 2 existing rows the new row lands at index 2.
                         var count = entryDyc.Count();
                         // Keys already in the list are skipped, so picking the same field twice
                         // adds only one row.
-                        if (entryDyc != null && entryDyc.Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["FieldKey"]), fileKey)))
+                        if (entryDyc != null && entryDyc.Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["FieldKey"]), fieldKey)))
                         {
                             continue;
                         }
 
                         Model.CreateNewEntryRow(ENTITYNAME);
-                        Model.SetItemValueByID(FFIELDKEY, fileKey, count);
+                        Model.SetItemValueByID(FFIELDKEY, fieldKey, count);
 
                         Model.SetItemValueByID(FFIELDNAME, field.Name.ToString(), count);
                         // Head and sub-head fields keep all three switches editable; other fields

@@ -93,9 +93,9 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     // Only header-level fields may be synced, summarised or used as the subtitle.
                     if (field?.Entity is EntryEntity || field?.Entity is SubEntryEntity)
                     {
-                        (this.View.GetFieldEditor(FISSYN, index) as Control).Enabled = false;
-                        (this.View.GetFieldEditor(FISSUMMARY, index) as Control).Enabled = false;
-                        (this.View.GetFieldEditor(FISSUBTITLE, index) as Control).Enabled = false;
+                        this.View.GetFieldEditor(FISSYN, index).Enabled = false;
+                        this.View.GetFieldEditor(FISSUMMARY, index).Enabled = false;
+                        this.View.GetFieldEditor(FISSUBTITLE, index).Enabled = false;
                     }
 
                     index++;
@@ -113,31 +113,31 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             DynamicObjectCollection entity = this.Model.GetEntityDataObject(this.Model.BusinessInfo.GetEntity(ENTITYNAME));
             if (entity == null || entity.Count == 0)
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("字段列表不能为空。", "00221622030031966", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("字段列表不能为空。", "00221622030031966", SubSystemType.BOS));
                 e.Cancel = true;
                 return;
             }
             else if (entity.Any(p => ObjectUtils.IsNullOrEmpty(ObjectUtils.GetString(p["FieldKey"]))))
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("不能有空字段。", "00221622030031967", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("不能有空字段。", "00221622030031967", SubSystemType.BOS));
                 e.Cancel = true;
                 return;
             }
             else if (entity.Any(p => ObjectUtils.IsNullOrEmpty(ObjectUtils.GetString(p["FieldName"]))))
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("不能有空字段名。", "00221622030031968", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("不能有空字段名。", "00221622030031968", SubSystemType.BOS));
                 e.Cancel = true;
                 return;
             }
             else if (entity.Count(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["IsSummary"]), "true")) > 3)
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("最多只能设置3个摘要信息！", "00221622000019444", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("最多只能设置3个摘要信息！", "00221622000019444", SubSystemType.BOS));
                 e.Cancel = true;
                 return;
             }
             else if (entity.Count(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["IsSubTitle"]), "true")) > 1)
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("只能设置一个子标题。", "00221622030031969", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("只能设置一个子标题。", "00221622030031969", SubSystemType.BOS));
                 e.Cancel = true;
                 return;
             }
@@ -153,7 +153,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             // chosen first.
             if (objectType == null)
             {
-                this.View.ShowWarnningMessage(ResManager.LoadKDString("请先选择业务对象", "00221622030031972", SubSystemType.BOS, new object[0]));
+                this.View.ShowWarnningMessage(ResManager.LoadKDString("请先选择业务对象", "00221622030031972", SubSystemType.BOS));
                 return;
             }
 
@@ -163,7 +163,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             showParameter.FormId = "BOS_ESSelectFieldForm";
             showParameter.CustomParams.Add("FORMID", objectTypeId);
             showParameter.OpenStyle.ShowType = ShowType.Modal;
-            showParameter.Caption = ResManager.LoadKDString("选择字段列表", "00221622030031973", SubSystemType.BOS, new object[0]);
+            showParameter.Caption = ResManager.LoadKDString("选择字段列表", "00221622030031973", SubSystemType.BOS);
             showParameter.HiddenCloseButton = true;
 
             this.View.ShowForm(showParameter, delegate (FormResult result)
@@ -173,13 +173,11 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     // Blank rows are removed before appending, so the row count below is the index
                     // of the next new row.
                     Model.ClearNoDataRow();
-                    object executeResult = result.ReturnData;
-
-                    List<string> fieldKeys = ((JSONObject)executeResult)["FieldKeys"] as List<string>;
-                    foreach (string fileKey in fieldKeys)
+                    List<string> fieldKeys = ((JSONObject)result.ReturnData)["FieldKeys"] as List<string>;
+                    foreach (string fieldKey in fieldKeys)
                     {
                         FormMetadata fm = new EntityMetaManager().GetCachedFormMetaData(this.Context, objectTypeId);
-                        Field field = fm.BusinessInfo.GetField(fileKey);
+                        Field field = fm.BusinessInfo.GetField(fieldKey);
 
                         DynamicObjectCollection entity = this.Model.GetEntityDataObject(this.Model.BusinessInfo.GetEntity(ENTITYNAME));
                         // rowCount is read before CreateNewEntryRow, so it equals the new row's
@@ -188,20 +186,20 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 
                         // Keys already in the grid are skipped, case ignored, so re-picking a
                         // field never duplicates a row.
-                        if (entity != null && entity.Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["FieldKey"]), fileKey)))
+                        if (entity != null && entity.Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["FieldKey"]), fieldKey)))
                         {
                             continue;
                         }
 
                         this.Model.CreateNewEntryRow(ENTITYNAME);
-                        this.Model.SetItemValueByID(FFIELDKEY, fileKey, rowCount);
+                        this.Model.SetItemValueByID(FFIELDKEY, fieldKey, rowCount);
                         this.Model.SetItemValueByID(FFIELDNAME, field.Name.ToString(), rowCount);
 
                         if (field.Entity is HeadEntity || field.Entity is SubHeadEntity)
                         {
-                            (this.View.GetFieldEditor(FISSYN, rowCount) as Control).Enabled = true;
-                            (this.View.GetFieldEditor(FISSUMMARY, rowCount) as Control).Enabled = true;
-                            (this.View.GetFieldEditor(FISSUBTITLE, rowCount) as Control).Enabled = true;
+                            this.View.GetFieldEditor(FISSYN, rowCount).Enabled = true;
+                            this.View.GetFieldEditor(FISSUMMARY, rowCount).Enabled = true;
+                            this.View.GetFieldEditor(FISSUBTITLE, rowCount).Enabled = true;
                         }
                         else
                         {
@@ -209,9 +207,9 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                             // locked; subtitle is only locked.
                             this.Model.SetItemValueByID(FISSYN, "0", rowCount);
                             this.Model.SetItemValueByID(FISSUMMARY, "0", rowCount);
-                            (this.View.GetFieldEditor(FISSYN, rowCount) as Control).Enabled = false;
-                            (this.View.GetFieldEditor(FISSUMMARY, rowCount) as Control).Enabled = false;
-                            (this.View.GetFieldEditor(FISSUBTITLE, rowCount) as Control).Enabled = false;
+                            this.View.GetFieldEditor(FISSYN, rowCount).Enabled = false;
+                            this.View.GetFieldEditor(FISSUMMARY, rowCount).Enabled = false;
+                            this.View.GetFieldEditor(FISSUBTITLE, rowCount).Enabled = false;
                         }
                     }
                 }
