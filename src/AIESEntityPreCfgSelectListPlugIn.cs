@@ -19,7 +19,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
     {
         public override void AfterBindData(EventArgs e)
         {
-            string caption = ResManager.LoadKDString("全局搜索对象系统预置列表", "00221622030031974", SubSystemType.BOS, new object[0]);
+            string caption = ResManager.LoadKDString("全局搜索对象系统预置列表", "00221622030031974", SubSystemType.BOS);
             this.View.SetFormTitle(new LocaleValue(caption));
             base.AfterBindData(e);
         }
@@ -33,7 +33,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 // Import with no selected rows shows an error and keeps the list open.
                 if(ListUtils.IsEmpty<string>(selectedRowIds))
                 {
-                    string msg = ResManager.LoadKDString("没有选择任何数据，请先选择数据！", "002012030003253", SubSystemType.BOS, new object[] { });
+                    string msg = ResManager.LoadKDString("没有选择任何数据，请先选择数据！", "002012030003253", SubSystemType.BOS);
                     this.View.ShowErrMessage(msg);
                     return;
                 }

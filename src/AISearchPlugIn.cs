@@ -64,14 +64,14 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             View.GetControl(_nlp_SearchTextKey).InvokeControlMethod("setDefaultFocus", null);
 
             // These hints are localised example queries the search box shows as placeholder text.
-            var placeHoderJson = new JSONArray();
-            placeHoderJson.Add(ResManager.LoadKDString("应用菜单可以用 编码/名称 搜索", "00221622030031980", SubSystemType.Search));
-            placeHoderJson.Add(ResManager.LoadKDString("智能搜索示例：未审核的费用报销单", "00221622030031981", SubSystemType.Search));
-            placeHoderJson.Add(ResManager.LoadKDString("基础资料可以用 编码/名称 搜索", "00221622030031982", SubSystemType.Search));
-            placeHoderJson.Add(ResManager.LoadKDString("智能搜索示例：张三本周创建的费用报销单", "00221622030031983", SubSystemType.Search));
-            placeHoderJson.Add(ResManager.LoadKDString("智能搜索示例：本月的单据状态是未审核的费用报销单", "00221622030031984", SubSystemType.Search));
-            placeHoderJson.Add(ResManager.LoadKDString("单据可以用 单据编号 来搜索", "00221622030031985", SubSystemType.Search));
-            View.GetControl(_nlp_SearchTextKey).InvokeControlMethod("setPlaceHodlerTexts", placeHoderJson);
+            var placeHolderJson = new JSONArray();
+            placeHolderJson.Add(ResManager.LoadKDString("应用菜单可以用 编码/名称 搜索", "00221622030031980", SubSystemType.Search));
+            placeHolderJson.Add(ResManager.LoadKDString("智能搜索示例：未审核的费用报销单", "00221622030031981", SubSystemType.Search));
+            placeHolderJson.Add(ResManager.LoadKDString("基础资料可以用 编码/名称 搜索", "00221622030031982", SubSystemType.Search));
+            placeHolderJson.Add(ResManager.LoadKDString("智能搜索示例：张三本周创建的费用报销单", "00221622030031983", SubSystemType.Search));
+            placeHolderJson.Add(ResManager.LoadKDString("智能搜索示例：本月的单据状态是未审核的费用报销单", "00221622030031984", SubSystemType.Search));
+            placeHolderJson.Add(ResManager.LoadKDString("单据可以用 单据编号 来搜索", "00221622030031985", SubSystemType.Search));
+            View.GetControl(_nlp_SearchTextKey).InvokeControlMethod("setPlaceHodlerTexts", placeHolderJson);
 
             var relateProxyObj = new JSONObject();
             relateProxyObj["key"] = this._nlp_SearchCrtlKey;
@@ -197,8 +197,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 }
                 else if (StringUtils.EqualsIgnoreCase(eventName, "Kingdee.BOS.XPF.KDVoiceRecProxy.Text"))
                 {
-                    var speechReult = JSONObject.Parse(eventArgs);
-                    var text = ObjectUtils.GetString(speechReult.Get("text"));
+                    var speechResult = JSONObject.Parse(eventArgs);
+                    var text = ObjectUtils.GetString(speechResult.Get("text"));
                     // Recognised speech with no text hides the result panel, the same as clearing
                     // the search box.
                     if (StringUtils.IsEmpty(text))
@@ -334,12 +334,12 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 
             var funcMetaData = Kingdee.BOS.ServiceHelper.FormMetaDataCache.GetCachedFormMetaData(View.Context, "BOS_CONSOLEFUNCDETAIL");
 
-            DynamicObject[] dynamicObjectCollection =
+            DynamicObject[] funcDetailObjs =
                         BusinessDataServiceHelper.Load(View.Context, new object[] { pk }, funcMetaData.BusinessInfo.GetDynamicObjectType());
 
             // An unknown menu ID loads no function detail, and the method then returns false
             // without a message.
-            if (dynamicObjectCollection != null && dynamicObjectCollection.Length > 0)
+            if (funcDetailObjs != null && funcDetailObjs.Length > 0)
             {
                 QueryBuilderParemeter paremeter = new QueryBuilderParemeter();
 
@@ -355,7 +355,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 // means it is already pinned, and nothing is saved.
                 if (BusinessDataServiceHelper.Load(View.Context, GetOftenFuntionMetaData().BusinessInfo.GetDynamicObjectType(), paremeter).Length > 0)
                 {
-                    View.ShowMessage(Kingdee.BOS.Resource.ResManager.LoadKDString("该功能已经添加！", "002014030005239", Kingdee.BOS.Resource.SubSystemType.PERSONALWORK, new object[0]), MessageBoxType.Notice);
+                    View.ShowMessage(Kingdee.BOS.Resource.ResManager.LoadKDString("该功能已经添加！", "002014030005239", Kingdee.BOS.Resource.SubSystemType.PERSONALWORK), MessageBoxType.Notice);
                     return false;
                 }
                 else
@@ -364,9 +364,9 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     // is not used here.
                     ConsoleCommonPlugin.GetOftenFuncListIDs(Context);
 
-                    DynamicObject oftenFuncObj = this.CreateOftenFuncDynamicObjectData(dynamicObjectCollection[0]);
+                    DynamicObject oftenFuncObj = this.CreateOftenFuncDynamicObjectData(funcDetailObjs[0]);
                     BusinessDataServiceHelper.Save(View.Context, oftenFuncObj);
-                    View.ShowMessage(ResManager.LoadKDString("添加成功！", "002014030005242", Kingdee.BOS.Resource.SubSystemType.PERSONALWORK, new object[0]), MessageBoxType.Notice);
+                    View.ShowMessage(ResManager.LoadKDString("添加成功！", "002014030005242", Kingdee.BOS.Resource.SubSystemType.PERSONALWORK), MessageBoxType.Notice);
                     return true;
                 }
             }

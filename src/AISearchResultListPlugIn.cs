@@ -55,17 +55,17 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 				return treeViewData;
 			}
 
-			foreach (SearchResponse it in _resp)
+			foreach (SearchResponse response in _resp)
 			{
 				// The header entry holds the search text for the title label and adds no tree
 				// node.
-				if (StringUtils.EqualsIgnoreCase(it.Key, SearchResultAreaEnum.Header.ToString()))
+				if (StringUtils.EqualsIgnoreCase(response.Key, SearchResultAreaEnum.Header.ToString()))
 				{
-					View.GetControl("FLabelTitle").Text = "\"" + ((object)it.Data).ToString() + "\"";
+					View.GetControl("FLabelTitle").Text = "\"" + response.Data.ToString() + "\"";
 					continue;
 				}
 
-				List<object> dataList = it.Data as List<object>;
+				List<object> dataList = response.Data as List<object>;
 				foreach (SearchResultItem item in dataList)
 				{
 					// Smart results with a count of zero are hidden. Any other type is shown even

@@ -47,7 +47,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             // tree and node handlers return nothing.
             if (string.IsNullOrWhiteSpace(strFormId))
             {
-                this.View.ShowErrMessage(ResManager.LoadKDString("没有传递单据的唯一标识！", "002014030005245", SubSystemType.BOS, new object[0]));
+                this.View.ShowErrMessage(ResManager.LoadKDString("没有传递单据的唯一标识！", "002014030005245", SubSystemType.BOS));
                 return;
             }
 
@@ -84,9 +84,9 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             {
                 // Image, file, attachment, flow, color, XML, encrypted, base-property, proxy and
                 // flex fields are never offered for indexing.
-                if (!((field) is ImageField) && !((field) is FileServerField) && !((field) is AttachmentField) && !((field) is AttachmentCountField) 
-                    && !((field) is BusinessFlowField) && !((field) is ColorField) && !((field) is MultiXMLField) && !((field) is TextDBEncryptField) && !((field) is AmountDBEncryptField) 
-                    && !((field) is XMLField) && !((field) is BasePropertyField) && !((field) is ProxyField) && !((field) is FlexValueField))
+                if (!(field is ImageField) && !(field is FileServerField) && !(field is AttachmentField) && !(field is AttachmentCountField) 
+                    && !(field is BusinessFlowField) && !(field is ColorField) && !(field is MultiXMLField) && !(field is TextDBEncryptField) && !(field is AmountDBEncryptField) 
+                    && !(field is XMLField) && !(field is BasePropertyField) && !(field is ProxyField) && !(field is FlexValueField))
                 {
                     this.View.Model.CreateNewEntryRow(CONS_FALLENTITY);
                     int rowCount = this.View.Model.GetEntryRowCount(CONS_FALLENTITY);
@@ -119,8 +119,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                         string key = dyObj["FieldKey"].ToString();
                         // A field key already in the selected grid is not added again; the match
                         // ignores case.
-                        bool dummyExists = this.Model.GetEntityDataObject(this.Model.BusinessInfo.GetEntity(CONS_FSELECTEDENTITY)).Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["SelectedFieldKey"]), key));
-                        if (dummyExists)
+                        bool alreadySelected = this.Model.GetEntityDataObject(this.Model.BusinessInfo.GetEntity(CONS_FSELECTEDENTITY)).Any(i => StringUtils.EqualsIgnoreCase(ObjectUtils.GetString(i["SelectedFieldKey"]), key));
+                        if (alreadySelected)
                         {
                             return;
                         }
