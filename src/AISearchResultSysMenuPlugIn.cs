@@ -28,8 +28,8 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 			base.OnInitialize(e);
 			// "MenuData" is expected to be a sequence of JSONObject entries, each carrying appId,
 			// appName, cloudName, id, and fname or name.
-			object customParameter1 = e.Paramter.GetCustomParameter("MenuData");
-			this.BuildGuidePromptRightInfoLayoutData(customParameter1);
+			object menuData = e.Paramter.GetCustomParameter("MenuData");
+			this.BuildGuidePromptRightInfoLayoutData(menuData);
 		}
 
 		/// <summary>
@@ -43,12 +43,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 			if (groupList != null && groupList.Count > 0)
 			{
 				JSONArray childArray = new JSONArray();
-				foreach (JSONObject menuObj in ((List<object>)groupList))
+				foreach (JSONObject menuObj in groupList)
 				{
-					JSONObject businessContainer = new JSONObject();
-					JSONObject m = (JSONObject)menuObj;
-					JSONArray it = (JSONArray)((Dictionary<string, object>)menuObj)["items"];
-					businessContainer = this.RightBussinessContainer(m["id"].ToString(), m["text"].ToString(), it);
+					JSONArray it = (JSONArray)menuObj["items"];
+					JSONObject businessContainer = this.RightBussinessContainer(menuObj["id"].ToString(), menuObj["text"].ToString(), it);
 					childArray.Add(businessContainer);
 				}
 				container["children"] = childArray;
@@ -69,28 +67,28 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 			}
 			JSONObject container = this.RightLayoutContainer();
 			JSONArray childArray = new JSONArray();
-			Dictionary<string, JSONObject> groups1 = new Dictionary<string, JSONObject>();
-			var objDatass = menuData as IEnumerable<object>;
+			Dictionary<string, JSONObject> groups = new Dictionary<string, JSONObject>();
+			var menuItems = menuData as IEnumerable<object>;
 			// Distinct keeps first-seen order, so the rows follow the order in which each appId
 			// first appears in the input.
-			var cloudIds = objDatass.Select(i => ((Dictionary<string, object>)(JSONObject)i)["appId"].ToString()).Distinct();
-			foreach (string appId1 in cloudIds)
+			var appIds = menuItems.Select(i => ((JSONObject)i)["appId"].ToString()).Distinct();
+			foreach (string appId in appIds)
 			{
 
 				// This is a lazy query, so each of First and the foreach below scans the whole
 				// input again for this appId.
-				var apps = objDatass.Where(i => ((Dictionary<string, object>)(JSONObject)i)["appId"].ToString().Equals(appId1));
+				var apps = menuItems.Where(i => ((JSONObject)i)["appId"].ToString().Equals(appId));
 				JSONObject group = new JSONObject();
 				// The cloud name and app name are taken from the first entry of the app and are
 				// assumed to be the same for every entry with that appId.
-				string cloudId = ((Dictionary<string, object>)(JSONObject)apps.First())["cloudName"].ToString();
-				group.Put("id", appId1);
-				var name = ((Dictionary<string, object>)(JSONObject)apps.First())["appName"].ToString();
+				string cloudName = ((JSONObject)apps.First())["cloudName"].ToString();
+				group.Put("id", appId);
+				var name = ((JSONObject)apps.First())["appName"].ToString();
 				group.Put("text", name);
 				// The dictionary is cleared on each pass, so it only ever holds the current group
 				// and the loop below adds at most that one group.
-				groups1.Clear();
-				groups1.Add(cloudId, group);
+				groups.Clear();
+				groups.Add(cloudName, group);
 				JSONArray items = new JSONArray();
 				foreach (JSONObject app in apps)
 				{
@@ -100,35 +98,33 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 					// fname still wins over name.
 					var text = app["fname"] != null ? app["fname"] : app["name"];
 					item.Put("text", text);
-					((List<object>)items).Add((item));
+					items.Add(item);
 				}
 				
 				group.Put("items", items);
 
-				foreach (JSONObject idParentItems in groups1.Values)
+				foreach (JSONObject idParentItems in groups.Values)
 				{
-					JSONArray apps2 = (JSONArray)((Dictionary<string, object>)idParentItems)["items"];
+					JSONArray groupItems = (JSONArray)idParentItems["items"];
 					// A group with no items is left out. Since every appId here comes from at
 					// least one entry, this check always passes for these groups.
-					if (((List<object>)apps2).Count>0)
+					if (groupItems.Count>0)
 					{
-						((List<object>)childArray).Add(idParentItems);
+						childArray.Add(idParentItems);
 					}
 				}
 
 			}
 			// Each grouped entry is turned into a titled row here, after all groups are collected,
 			// so row order matches the group order above.
-			JSONArray childArray1 = new JSONArray();
-			foreach (Dictionary<string, object> i in (List<object>)childArray)
+			JSONArray rows = new JSONArray();
+			foreach (JSONObject groupObj in childArray)
 			{
-				JSONObject businessContainer = new JSONObject();
-				JSONObject m = (JSONObject)(object)i;
-				JSONArray it = (JSONArray)i["items"];
-				businessContainer = this.RightBussinessContainer(m["id"].ToString(), m["text"].ToString(), it);
-				childArray1.Add(businessContainer);
+				JSONArray it = (JSONArray)groupObj["items"];
+				JSONObject businessContainer = this.RightBussinessContainer(groupObj["id"].ToString(), groupObj["text"].ToString(), it);
+				rows.Add(businessContainer);
 			}
-			container["children"] = childArray1;
+			container["children"] = rows;
 			this.View.GetControl<Panel>(FInfoPanelContainer).InvokeControlMethod("setRightPanelData", container);
 		}
 		private JSONArray GetMenuArray(string subSystemId)
@@ -176,10 +172,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
 				int iIndex = 0;
 				string strName;
 				string strID;
-				foreach (Dictionary<string, object> dcl in (List<object>)cardDetail)
+				foreach (Dictionary<string, object> cardItem in cardDetail)
 				{
-					strName = dcl["text"] == null ? string.Empty : dcl["text"].ToString();
-					strID = dcl["id"] == null ? string.Empty : dcl["id"].ToString();
+					strName = cardItem["text"] == null ? string.Empty : cardItem["text"].ToString();
+					strID = cardItem["id"] == null ? string.Empty : cardItem["id"].ToString();
 
 					card = this.RightCardContainer(strID, iIndex.ToString(), strName);
 					cardLayoutArray.Add(card);

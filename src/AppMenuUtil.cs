@@ -29,13 +29,13 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 return;
             }
             this._view = dyView;
-            string text = "";
-            List<NetworkCtrlResult> list = null;
+            string isOpenWindow = "";
+            List<NetworkCtrlResult> netCtrlResults = null;
             NetWorkCtrlUtils netWorkCtrlUtils = new NetWorkCtrlUtils(dyView);
-            if (netWorkCtrlUtils.NetWorkCtrl(appId, out list))
+            if (netWorkCtrlUtils.NetWorkCtrl(appId, out netCtrlResults))
             {
-                string text2 = "";
-                DynamicFormShowParameter dynamicFormShowParameter = MainConsoleHelper.GetDynamicFormShowParameter(appId, dyView.Context, dyView.Model, ref text2);
+                string errorMessage = "";
+                DynamicFormShowParameter dynamicFormShowParameter = MainConsoleHelper.GetDynamicFormShowParameter(appId, dyView.Context, dyView.Model, ref errorMessage);
                 // On the HTML client the form opens in the default open type.
                 if (dynamicFormShowParameter != null && dyView.Context.ClientType == ClientType.HTML)
                 {
@@ -43,33 +43,33 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 }
                 if (dynamicFormShowParameter == null)
                 {
-                    dyView.ShowErrMessage(text2, "");
+                    dyView.ShowErrMessage(errorMessage, "");
                     return;
                 }
-                if (dynamicFormShowParameter != null && list != null && list.Count > 0)
+                if (dynamicFormShowParameter != null && netCtrlResults != null && netCtrlResults.Count > 0)
                 {
                     // Network control results travel to the opened form as a string in the
                     // "NetCtrlResult" custom parameter.
-                    dynamicFormShowParameter.CustomParams["NetCtrlResult"] = NetworkCtrlResult.ConvertToString(list);
+                    dynamicFormShowParameter.CustomParams["NetCtrlResult"] = NetworkCtrlResult.ConvertToString(netCtrlResults);
                 }
                 // When the Qing analysis center takes over the opening, nothing else runs.
                 if (LightAnalysisMenuPlugIn.OpenQingAnalysisCenter(dyView, dynamicFormShowParameter))
                 {
                     return;
                 }
-                dynamicFormShowParameter.CustomParams.TryGetValue("IsOpenWindow", out text);
+                dynamicFormShowParameter.CustomParams.TryGetValue("IsOpenWindow", out isOpenWindow);
                 // A form marked to open in a new window is opened only if it is one of the three
                 // KDS forms listed here; any other such form is not opened at all.
-                if (text == "True")
+                if (isOpenWindow == "True")
                 {
                     string formId = dynamicFormShowParameter.FormId;
-                    string[] array = new string[]
+                    string[] kdsFormIds = new string[]
                     {
                 "KDS_Sample",
                 "KDS_Report",
                 "KDS_CustomReport"
                     };
-                    if (formId == null || Array.IndexOf<string>(array, formId) == -1)
+                    if (formId == null || Array.IndexOf(kdsFormIds, formId) == -1)
                     {
                         return;
                     }
