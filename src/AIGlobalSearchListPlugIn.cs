@@ -69,18 +69,18 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     
                     // Rows whose object type has no search configuration are skipped silently, yet
                     // the success message below is shown anyway.
-                    var objTmp = ESEntityConfigServiceHelper.GetEsEntitySearchCfg(base.Context, ObjectUtils.GetString(sel.DataRow[FOBJECTTYPEID_ID]));
+                    var searchCfg = ESEntityConfigServiceHelper.GetEsEntitySearchCfg(base.Context, ObjectUtils.GetString(sel.DataRow[FOBJECTTYPEID_ID]));
                     
-                    if (objTmp != null)
+                    if (searchCfg != null)
                     {
                         // The sync status is reset before the log data is initialised, so the log
                         // table for this type is prepared from the type's own primary key and root
                         // table.
-                        ESEntityConfigServiceHelper.ResetSynStatus(base.Context, ObjectUtils.GetString(objTmp["id"]), true);
+                        ESEntityConfigServiceHelper.ResetSynStatus(base.Context, ObjectUtils.GetString(searchCfg["id"]), true);
                         var bizMetaObj = new EntityMetaManager().GetFormMetaData(base.Context, ObjectUtils.GetString(sel.DataRow[FOBJECTTYPEID_ID]));
                         //初始化日志配置
                         ESEntityConfigServiceHelper.InitLogData(base.Context,
-                            ObjectUtils.GetString(objTmp[LOGTABLENAME]),
+                            ObjectUtils.GetString(searchCfg[LOGTABLENAME]),
                                 bizMetaObj.BusinessInfo.GetForm().PkFieldName, bizMetaObj.BusinessInfo.RootTable.Entity.TableName);
 
                     }
@@ -103,10 +103,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 // The "fid" value of each selected row is passed as-is. The count shown afterwards
                 // is whatever SetEnableBatch returns, not the number of rows selected.
                 ids.AddRange(list.Select(i => ObjectUtils.GetString(i.DataRow["fid"])));
-                var iret = ESEntityConfigServiceHelper.SetEnableBatch(base.Context, ids); ;
+                var enabledCount = ESEntityConfigServiceHelper.SetEnableBatch(base.Context, ids);
 
                 this.View.Refresh();
-                this.View.ShowMessage(string.Format(ResManager.LoadKDString("成功启用{0}条记录！", "00221622030031976", SubSystemType.BOS), iret));
+                this.View.ShowMessage(string.Format(ResManager.LoadKDString("成功启用{0}条记录！", "00221622030031976", SubSystemType.BOS), enabledCount));
                 return;
             }
             else if (StringUtils.EqualsIgnoreCase(e.BarItemKey, "tbSNew") )
@@ -147,12 +147,10 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                 {
                     if (result.ReturnData != null)
                     {
-                        object retData = result.ReturnData;
-                        
                         // The selection list is expected to return a dictionary whose "Ids" entry
                         // is a list of strings. Any other shape gives null here, and the Select
                         // below then throws.
-                        var ids = (((Dictionary<string, object>)retData)["Ids"]) as List<string>;
+                        var ids = ((Dictionary<string, object>)result.ReturnData)["Ids"] as List<string>;
 
                         //添加
                          
@@ -216,11 +214,11 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
         /// Shows a progress form and, on a background worker, raises the rate every 2 seconds over
         /// 29 steps, from 3 up to 97, before forcing 100 at the end.
         /// </summary>
-        private void ShowProgressBar(bool userTruePro)
+        private void ShowProgressBar(bool isShowRate)
         {//跳转界面
             ViewUtils.ShowProcessForm(View: this.View, callBack: delegate (Kingdee.BOS.Core.DynamicForm.FormResult formResult)
             {
-            }, isShowRate: userTruePro, message: ResManager.LoadKDString("正在执行xxx", "00221622030031978", SubSystemType.BOS));
+            }, isShowRate: isShowRate, message: ResManager.LoadKDString("正在执行xxx", "00221622030031978", SubSystemType.BOS));
 
             MainWorker.QuequeTask(this.View.Context, () =>
             {//后台定时执行任务
@@ -270,14 +268,14 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
             // the default entry collection of its type.
             if (ormentityList != null && ormentityList.Count > 0)
             {
-                var ormdyci = (DynamicObjectCollection)entity["ESENTITYCFGENTRY"];
+                var entryRows = (DynamicObjectCollection)entity["ESENTITYCFGENTRY"];
                 // The target collection is cleared first so that only the preset's field rows
                 // remain.
-                ormdyci.Clear();
+                entryRows.Clear();
 
                 foreach(var preentityDyObj in ormentityList)
                 {
-                    var ormentityDyObj = new DynamicObject(ormdyci.DynamicCollectionItemPropertyType);
+                    var ormentityDyObj = new DynamicObject(entryRows.DynamicCollectionItemPropertyType);
                     ormentityDyObj["SEQ"] = preentityDyObj["SEQ"];
                     ormentityDyObj["FIELDKEY"] = preentityDyObj["FIELDKEY"];
                     ormentityDyObj["FIELDNAME"] = preentityDyObj["FIELDNAME"];
@@ -287,7 +285,7 @@ namespace Kingdee.BOS.FullTextSearch.PlugIn
                     ormentityDyObj["ORDERNUM"] = preentityDyObj["ORDERNUM"];
                     ormentityDyObj["ISSUBTITLE"] = preentityDyObj["ISSUBTITLE"];
 
-                    ormdyci.Add(ormentityDyObj);
+                    entryRows.Add(ormentityDyObj);
                 }
             }
 
